@@ -1,4 +1,6 @@
 using System;
+using System.Configuration;
+using System.Linq;
 using System.Threading.Tasks;
 using InspireClientPlugin.InspireAPI.Config;
 using Amazon.S3;
@@ -24,6 +26,18 @@ namespace InspireClientPlugin.AWS
         /// </summary>
         private BucketUploader()
         {
+            if (ConfigurationManager.AppSettings.AllKeys.Contains("S3_ENDPOINT")) {
+                s3_endpoint = ConfigurationManager.AppSettings["S3_ENDPOINT"];
+            }
+
+            if (ConfigurationManager.AppSettings.AllKeys.Contains("S3_ACCESS_KEY")) {
+                s3_access_key = ConfigurationManager.AppSettings["S3_ACCESS_KEY"];
+            }
+
+            if (ConfigurationManager.AppSettings.AllKeys.Contains("S3_SECRET_KEY")) {
+                s3_secret_key = ConfigurationManager.AppSettings["S3_SECRET_KEY"];
+            }
+
             AmazonS3Config cfg_s3 = new AmazonS3Config();
             cfg_s3.ServiceURL = s3_endpoint;
 
