@@ -11,14 +11,13 @@ namespace DarkUI.Docking
 
     public class DarkToolWindow : UserControl
     {
+        private readonly Button closeButton = new Button { Text = "x", Size = new Size(22, 22) };
         private string dockText;
 
         public DarkToolWindow()
         {
             Padding = new Padding(0, 25, 0, 0);
             BackColor = Color.FromArgb(60, 63, 65);
-            Button closeButton = new Button { Text = "x", Size = new Size(22, 22), Anchor = AnchorStyles.Top | AnchorStyles.Right };
-            closeButton.Location = new Point(Width - 24, 1);
             closeButton.Click += (s, e) => Close();
             Controls.Add(closeButton);
         }
@@ -35,6 +34,12 @@ namespace DarkUI.Docking
             WindowClosed?.Invoke(this, EventArgs.Empty);
         }
 
+        protected override void OnLayout(LayoutEventArgs e)
+        {
+            closeButton.Location = new Point(Width - 24, 1);
+            base.OnLayout(e);
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
@@ -45,7 +50,12 @@ namespace DarkUI.Docking
 
 namespace DarkUI.Controls
 {
-    public class DarkButton : Button { }
+    public class DarkButton : Button
+    {
+        /// <summary>The dark button draws its text over its whole face, so the padding is kept apart.</summary>
+        public new Padding Padding { get; set; }
+    }
+
     public class DarkTextBox : TextBox { }
     public class DarkLabel : Label { }
     public class DarkContextMenu : ContextMenuStrip { }
