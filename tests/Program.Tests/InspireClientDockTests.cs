@@ -18,8 +18,7 @@ using static Program.Tests.InspireHost;
 
 namespace Program.Tests
 {
-    [Collection("host")]
-    public class InspireClientDockTests
+    public class InspireClientDockTests : IClassFixture<InspireHost>
     {
         private readonly InspireHost host;
 

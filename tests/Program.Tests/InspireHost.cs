@@ -27,9 +27,13 @@ namespace Program.Tests
         public MainView Host;
         public InspireClientDock Dock;
 
-        public InspireHost()
+        static InspireHost()
         {
             Console.SetOut(console);
+        }
+
+        public InspireHost()
+        {
             ManualResetEventSlim shown = new ManualResetEventSlim();
             Thread ui = new Thread(() =>
             {
@@ -103,7 +107,4 @@ namespace Program.Tests
             Assert.True(condition());
         }
     }
-
-    [CollectionDefinition("host")]
-    public class HostCollection : ICollectionFixture<InspireHost> { }
 }
