@@ -212,15 +212,12 @@ namespace Program.Tests
         {
             MapDock map = MainView._dockMap;
             map.GDMap.MouseDownStart = new PointLatLng(45.25, 9.5);
-            int mark = HubLog.Length;
-            host.Ui(() =>
+            foreach (ToolStripMenuItem item in new[] { map.pointCameraHereToolStripMenuItem, map.goToLocationAndPTCToolStripMenuItem, map.pointCameraHereOffline })
             {
-                map.pointCameraHereToolStripMenuItem.PerformClick();
-                map.goToLocationAndPTCToolStripMenuItem.PerformClick();
-                map.pointCameraHereOffline.PerformClick();
-                return 0;
-            });
-            Eventually(() => Count(HubLog.Substring(mark), "entity POIStatus/TEST UAV: {\"name\":{\"type\":\"Property\",\"value\":\"TEST UAV\"},\"location\":{\"type\":\"GeoProperty\",\"value\":{\"type\":\"Point\",\"coordinates\":[9.5,45.25,0.0]}}") == 3);
+                int mark = HubLog.Length;
+                host.Ui(() => { item.PerformClick(); return 0; });
+                Eventually(() => HubLog.Substring(mark).Contains("entity POIStatus/TEST UAV: {\"name\":{\"type\":\"Property\",\"value\":\"TEST UAV\"},\"location\":{\"type\":\"GeoProperty\",\"value\":{\"type\":\"Point\",\"coordinates\":[9.5,45.25,0.0]}}"));
+            }
         }
 
         [Fact]
