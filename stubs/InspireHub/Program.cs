@@ -50,10 +50,10 @@ app.Map("/ws/{uavId}", async (HttpContext context, string uavId) =>
     {
         try
         {
-            if ((await socket.ReceiveAsync(buffer, CancellationToken.None)).MessageType == WebSocketMessageType.Close)
+            if ((await socket.ReceiveAsync(buffer, app.Lifetime.ApplicationStopping)).MessageType == WebSocketMessageType.Close)
                 await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
         }
-        catch (WebSocketException) { break; }
+        catch (Exception e) when (e is WebSocketException or OperationCanceledException) { break; }
     }
     sockets.TryRemove(socket, out _);
     Console.WriteLine($"socket closed for {uavId}");
