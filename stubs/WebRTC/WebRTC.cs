@@ -146,12 +146,11 @@ namespace Microsoft.MixedReality.WebRTC
 
     public class LocalVideoTrack
     {
-        public string Name { get; private set; }
         public Transceiver Transceiver { get; internal set; }
 
         public static LocalVideoTrack CreateFromSource(ExternalVideoTrackSource source, LocalVideoTrackInitConfig initConfig)
         {
-            LocalVideoTrack track = new LocalVideoTrack { Name = initConfig.trackName };
+            LocalVideoTrack track = new LocalVideoTrack();
             source.Track = track;
             return track;
         }
@@ -183,7 +182,6 @@ namespace Microsoft.MixedReality.WebRTC
     public struct FrameRequest
     {
         public ExternalVideoTrackSource Source;
-        public long TimestampMs;
 
         public void CompleteRequest(in Argb32VideoFrame frame) { }
         public void CompleteRequest(in I420AVideoFrame frame) { }
@@ -215,7 +213,7 @@ namespace Microsoft.MixedReality.WebRTC
             Transceiver transceiver = Track?.Transceiver;
             if (transceiver != null && transceiver.Sends && transceiver.PeerConnection.IsConnected)
             {
-                _requestFrame(new FrameRequest { Source = this, TimestampMs = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() });
+                _requestFrame(new FrameRequest { Source = this });
             }
         }
 
