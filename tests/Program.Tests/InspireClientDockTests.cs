@@ -110,7 +110,8 @@ namespace Program.Tests
         public void DeclineRemovesTheTaskAndTheCommandMarker()
         {
             Notify("{\"command\":{\"commandName\":\"FLY_TO_POI\",\"uavPosition\":{\"type\":\"Point\",\"coordinates\":[9.3,45.6,50]}}}");
-            Eventually(() => Marker("FLY_TO_POI")?.Position == new PointLatLng(45.6, 9.3));
+            Eventually(() => host.Messages(host.Dock).StartsWith("MOVE: 45.6000 9.3000 ALT-> 50.00"));
+            Assert.Equal(new PointLatLng(45.6, 9.3), Marker("FLY_TO_POI").Position);
             int mark = Output.Length;
             Answer("Decline");
             Assert.Equal(0, host.Ui(() => TaskTray.Controls.Count));
