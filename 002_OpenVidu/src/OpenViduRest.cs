@@ -195,7 +195,7 @@ namespace OpenVidu
         public bool CloseSession()
         {
             var response = RequestDelete(_openViduUri + "/openvidu/api/sessions/" + _openViduSessionName);
-            if (response.StatusCode == HttpStatusCode.OK) return true;
+            if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.NoContent) return true;
             else return false;
         }
 
@@ -227,7 +227,7 @@ namespace OpenVidu
             if (string.IsNullOrEmpty(_connectionIdResponce)) return false;
 
             var response = RequestDelete(_openViduUri + "/openvidu/api/sessions/" + _openViduSessionName + "/connection/" + _connectionIdResponce);
-            if (response.StatusCode == HttpStatusCode.OK) return true;
+            if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.NoContent) return true;
             else return false;
         }
         #endregion
