@@ -2,7 +2,7 @@ using Microsoft.MixedReality.WebRTC;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
+using System.Collections;
 using System.Security.Authentication;
 using System.Threading.Tasks;
 using System.Timers;
@@ -36,10 +36,13 @@ namespace OpenVidu
         private Timer _pingTimer;
         /// : OpenVidu websocket connection provided by SuperSocket Websocket4Net
         private WebSocket _openViduWebSocket;
-        /// : OpenVidu RPC ordered dictionary to check for message event and receive answers
-        private OrderedDictionary _openViduRPCMessages;
+        /// : OpenVidu RPC table (synchronized) to check for message event and receive answers
+        private Hashtable _openViduRPCMessages;
         /// : OpenVidu SDP Answer sent by the server
         private SdpMessage _openViduSDPAnswer;
+        /// : Video source and track added to the peer connection, released on Disconnect
+        private ExternalVideoTrackSource _videoTrackSource;
+        private LocalVideoTrack _localVideoTrack;
 
         /// : OpenVidu Full URI (DNS or IP)
         private string _openViduUri;
@@ -95,15 +98,15 @@ namespace OpenVidu
                 _openViduWebSocket.Open();
                 {
                     // The wait runs for at most about 3 seconds (6 sleeps of 500 ms) and then
-                    // returns without error. It blocks the calling thread even though the method
-                    // is async.
+                    // fails with a TimeoutException. It blocks the calling thread even though the
+                    // method is async.
                     int timeout = 5;
                     while (!_wsOpened)
                     {
                         System.Threading.Thread.Sleep(500);
                         // On timeout nothing is created, so _peerConnection stays null and the
                         // AddVideoTrack methods do nothing.
-                        if (timeout <= 0) return;
+                        if (timeout <= 0) throw new TimeoutException("OpenVidu websocket did not open.");
                         timeout--;
                     }
                 }
@@ -139,6 +142,11 @@ namespace OpenVidu
                     _peerConnection.LocalSdpReadytoSend += delegate (SdpMessage message)
                     {
                         SendPublishVideoMessage(message);
+                    };
+
+                    _peerConnection.IceCandidateReadytoSend += delegate (IceCandidate candidate)
+                    {
+                        SendIceCandidateMessage(candidate);
                     };
 
                     _peerConnection.IceStateChanged += delegate (IceConnectionState newState)
@@ -181,12 +189,16 @@ namespace OpenVidu
 
             if (_peerConnection != null) _peerConnection.Close();
 
+            if (_localVideoTrack != null) _localVideoTrack.Dispose();
+            if (_videoTrackSource != null) _videoTrackSource.Dispose();
+
             _peerConnected = false;
         }
 
         /// <summary>
         /// Call this after ConnectAsync has created the peer connection, otherwise it returns
-        /// without adding a track. Any failure while adding the transceiver is swallowed.
+        /// without adding a track. A failure while adding the transceiver releases the track and its
+        /// source, and is thrown to the caller.
         /// </summary>
         public void AddVideoTrackSourceCallbackArgb32(Argb32VideoFrameRequestDelegate onFrameRequested)
         {
@@ -210,7 +222,14 @@ namespace OpenVidu
                 // never receives.
                 videoTransceiver.LocalVideoTrack = localVideoTrack;
             }
-            catch { }
+            catch
+            {
+                localVideoTrack.Dispose();
+                customVideoSource.Dispose();
+                throw;
+            }
+            _localVideoTrack = localVideoTrack;
+            _videoTrackSource = customVideoSource;
         }
 
         public void AddVideoTrackSourceCallbackI420A(I420AVideoFrameRequestDelegate onFrameRequested)
@@ -233,7 +252,14 @@ namespace OpenVidu
                 videoTransceiver.DesiredDirection = Transceiver.Direction.SendOnly;
                 videoTransceiver.LocalVideoTrack = localVideoTrack;
             }
-            catch { }
+            catch
+            {
+                localVideoTrack.Dispose();
+                customVideoSource.Dispose();
+                throw;
+            }
+            _localVideoTrack = localVideoTrack;
+            _videoTrackSource = customVideoSource;
         }
 
         private void SendPingMessage()
@@ -242,7 +268,7 @@ namespace OpenVidu
             {
                 // The ids come from one counter shared by all request types. The reply's id is
                 // looked up in _openViduRPCMessages to decide how to parse it.
-                long pingSqnId = _pingSequenceId++;
+                long pingSqnId = System.Threading.Interlocked.Increment(ref _pingSequenceId) - 1;
                 string pingJsonMessage = JsonConvert.SerializeObject(new OVSStructure
                 {
                     jsonrpc = "2.0",
@@ -253,10 +279,10 @@ namespace OpenVidu
                     },
                     id = pingSqnId
                 });
-                _openViduWebSocket.Send(pingJsonMessage);
-                // The id is recorded only after Send returns. A reply that arrives in between is
-                // not matched, and any exception here is swallowed.
+                // The id is recorded before Send, so a quick reply is still matched. Any exception
+                // here is swallowed.
                 _openViduRPCMessages.Add(pingSqnId, OpenViduType.Ping);
+                _openViduWebSocket.Send(pingJsonMessage);
             }
             catch { }
         }
@@ -266,7 +292,7 @@ namespace OpenVidu
         /// </summary>
         private void SendJoinMessage(string token, string sessionName, string authToken)
         {
-            long joinSqnId = _pingSequenceId++;
+            long joinSqnId = System.Threading.Interlocked.Increment(ref _pingSequenceId) - 1;
             string joinJsonMessage = JsonConvert.SerializeObject(new OVSStructure
             {
                 jsonrpc = "2.0",
@@ -282,8 +308,8 @@ namespace OpenVidu
                 },
                 id = joinSqnId
             });
-            _openViduWebSocket.Send(joinJsonMessage);
             _openViduRPCMessages.Add(joinSqnId, OpenViduType.JoinRoom);
+            _openViduWebSocket.Send(joinJsonMessage);
         }
 
         /// <summary>
@@ -292,7 +318,7 @@ namespace OpenVidu
         /// </summary>
         private void SendPublishVideoMessage(SdpMessage message)
         {
-            long publishVideoSqnId = _pingSequenceId++;
+            long publishVideoSqnId = System.Threading.Interlocked.Increment(ref _pingSequenceId) - 1;
             string publishVideoJson = JsonConvert.SerializeObject(new OVSStructure
             {
                 jsonrpc = "2.0",
@@ -311,8 +337,32 @@ namespace OpenVidu
                 },
                 id = publishVideoSqnId
             });
-            _openViduWebSocket.Send(publishVideoJson);
             _openViduRPCMessages.Add(publishVideoSqnId, OpenViduType.PublishVideo);
+            _openViduWebSocket.Send(publishVideoJson);
+        }
+
+        /// <summary>
+        /// Runs from the peer connection's IceCandidateReadytoSend event, for each local candidate
+        /// gathered after the offer. The endpoint is this client's own connection.
+        /// </summary>
+        private void SendIceCandidateMessage(IceCandidate candidate)
+        {
+            long iceCandidateSqnId = System.Threading.Interlocked.Increment(ref _pingSequenceId) - 1;
+            string iceCandidateJson = JsonConvert.SerializeObject(new OVSStructure
+            {
+                jsonrpc = "2.0",
+                method = "onIceCandidate",
+                Params = new
+                {
+                    endpointName = _openViduRestClient.ConnectionIdResponce,
+                    candidate = candidate.Content,
+                    sdpMid = candidate.SdpMid,
+                    sdpMLineIndex = candidate.SdpMlineIndex
+                },
+                id = iceCandidateSqnId
+            });
+            _openViduRPCMessages.Add(iceCandidateSqnId, OpenViduType.OnIceCandidate);
+            _openViduWebSocket.Send(iceCandidateJson);
         }
 
         private void Websocket_Opened(object sender, EventArgs e)
@@ -321,7 +371,7 @@ namespace OpenVidu
             // Every (re)open resets the ids and the pending-request map, so replies to requests
             // sent on an earlier socket no longer match.
             _pingSequenceId = 0;
-            _openViduRPCMessages = new OrderedDictionary();
+            _openViduRPCMessages = Hashtable.Synchronized(new Hashtable());
             SendPingMessage();
         }
 
@@ -354,8 +404,7 @@ namespace OpenVidu
                 else if (_openViduRPCMessages.Contains(messageJson.id))
                 {
                     long seqId = messageJson.id;
-                    // Indexing an OrderedDictionary with an object treats it as a key, not a
-                    // position. The boxed long matches the key stored by Add.
+                    // The boxed long matches the key stored by Add.
                     OpenViduType opType = (OpenViduType)_openViduRPCMessages[seqId];
                     switch (opType)
                     {
@@ -371,9 +420,9 @@ namespace OpenVidu
                                 Type = SdpMessageType.Answer,
                                 Content = publishVideoAnswer.Result.SdpAnswer
                             };
-                            // The returned task is not awaited, so errors in applying the answer
-                            // are not observed.
-                            _peerConnection.SetRemoteDescriptionAsync(_openViduSDPAnswer);
+                            // The returned task is not awaited. A failure to apply the answer is
+                            // printed, like the ICE state, and the peer stays unconnected.
+                            _peerConnection.SetRemoteDescriptionAsync(_openViduSDPAnswer).ContinueWith(task => Console.WriteLine($"SDP answer not applied: {task.Exception.InnerException.Message}"), TaskContinuationOptions.OnlyOnFaulted);
                             break;
                         case OpenViduType.ReceiveVideoFrom:
                             break;

@@ -80,6 +80,7 @@ namespace OpenVidu
     internal class OpenViduRest
     {
         public string ConnectionTokenResponce { get => _connectionTokenResponce; set => _connectionTokenResponce = value; }
+        public string ConnectionIdResponce { get => _connectionIdResponce; }
         public string OpenViduAuthToken { get => _openViduAuthToken; set => _openViduAuthToken = value; }
 
         private string _openViduUri;

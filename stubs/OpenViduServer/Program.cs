@@ -1,8 +1,8 @@
 // Stand-in for the OpenVidu server, which can't be had here. Start: dotnet run --project stubs/OpenViduServer --
 // --urls http://127.0.0.1:4443 --secret <secret>. It serves the REST paths that OpenViduRest calls under Basic auth
 // OPENVIDUAPP:<secret> (401 otherwise), and the JSON-RPC socket at /openvidu: ping, joinRoom with the token of a
-// connection that it made, and publishVideo, answered with an SDP answer made from the offer and followed by an
-// iceCandidate event. It prints each call. No media flows.
+// connection that it made, publishVideo, answered with an SDP answer made from the offer and followed by an
+// iceCandidate event, and onIceCandidate for the joined connection. It prints each call. No media flows.
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json.Nodes;
@@ -111,6 +111,11 @@ app.Map("/openvidu", async (HttpContext context) =>
                 string offer = (string?)parameters?["sdpOffer"] ?? "";
                 Console.WriteLine($"rpc publishVideo session={sessionId} offer of {offer.Length} bytes");
                 if (connectionId != null && offer.StartsWith("v=0")) result = new { sdpAnswer = AnswerTo(offer), id = connectionId + "_SCREEN", createdAt = now(), sessionId };
+                break;
+            case "onIceCandidate":
+                string endpoint = (string?)parameters?["endpointName"] ?? "";
+                Console.WriteLine($"rpc onIceCandidate endpoint={endpoint} candidate={(string?)parameters?["candidate"]}");
+                if (connectionId != null && endpoint == connectionId) result = new { sessionId };
                 break;
             default:
                 Console.WriteLine($"rpc {method}");

@@ -1,7 +1,7 @@
 // Stand-in for Microsoft.MixedReality.WebRTC, whose native WebRTC engine no registry serves here for Linux. Only the
 // members that OpenViduClient and its example call. It negotiates in SDP but carries no media: an offer is made from
-// the transceivers, an answer connects the peer, and a video source asks its callback for frames, which go nowhere,
-// while its track is sent on a connected peer.
+// the transceivers and followed by one local host candidate, an answer connects the peer, and a video source asks its
+// callback for frames, which go nowhere, while its track is sent on a connected peer.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -45,6 +45,7 @@ namespace Microsoft.MixedReality.WebRTC
 
         public event Action Connected;
         public event Action<SdpMessage> LocalSdpReadytoSend;
+        public event Action<IceCandidate> IceCandidateReadytoSend;
         public event Action<IceConnectionState> IceStateChanged;
 
         public bool IsConnected { get; private set; }
@@ -62,7 +63,10 @@ namespace Microsoft.MixedReality.WebRTC
             return transceiver;
         }
 
-        /// <summary>Makes an SDP offer with one media section a transceiver, raised on LocalSdpReadytoSend.</summary>
+        /// <summary>
+        /// Makes an SDP offer with one media section a transceiver, raised on LocalSdpReadytoSend, then gathers the
+        /// local host candidate, raised on IceCandidateReadytoSend.
+        /// </summary>
         public bool CreateOffer()
         {
             if (!_initialized) return false;
@@ -75,6 +79,7 @@ namespace Microsoft.MixedReality.WebRTC
                 sdp.Append(transceiver.MediaKind == MediaKind.Video ? "a=rtpmap:96 VP8/90000\r\n" : "a=rtpmap:111 opus/48000/2\r\n");
             }
             LocalSdpReadytoSend?.Invoke(new SdpMessage { Type = SdpMessageType.Offer, Content = sdp.ToString() });
+            IceCandidateReadytoSend?.Invoke(new IceCandidate { SdpMid = "0", SdpMlineIndex = 0, Content = "candidate:2 1 udp 2113937151 127.0.0.1 50000 typ host" });
             return true;
         }
 
@@ -144,7 +149,7 @@ namespace Microsoft.MixedReality.WebRTC
         public string trackName;
     }
 
-    public class LocalVideoTrack
+    public class LocalVideoTrack : IDisposable
     {
         public Transceiver Transceiver { get; internal set; }
 
@@ -154,6 +159,9 @@ namespace Microsoft.MixedReality.WebRTC
             source.Track = track;
             return track;
         }
+
+        /// <summary>Detaches the track, so that its source asks for no more frames.</summary>
+        public void Dispose() => Transceiver = null;
     }
 
     public struct Argb32VideoFrame

@@ -34,7 +34,7 @@ namespace Program.Tests
             Thread.Sleep(3500);
             string log = ServerLog.Substring(mark);
             Assert.Contains("session " + session + " created", log);
-            Assert.Matches("connection (con_\\w+) made in " + session + "\n(.|\n)*rpc joinRoom session=" + session + " token=ws://127.0.0.1\\?sessionId=" + session + "&token=tok_\\w+ -> joined as \\1", log.Replace("\r", ""));
+            Assert.Matches("connection (con_\\w+) made in " + session + "\n(.|\n)*rpc joinRoom session=" + session + " token=ws://127.0.0.1\\?sessionId=" + session + "&token=tok_\\w+ -> joined as \\1(.|\n)*rpc onIceCandidate endpoint=\\1 candidate=candidate:2 1 udp", log.Replace("\r", ""));
             Assert.Contains("rpc publishVideo session=" + session, log);
             Assert.True(Count(log, "rpc ping") >= 2);
             Assert.Contains("ICE state: Connected", Output.Substring(outputMark));
@@ -82,7 +82,19 @@ namespace Program.Tests
         }
 
         [Fact]
-        public async Task EmptyUriOrWrongSecretStopsBeforeJoining()
+        public async Task ClosingTheConnectionAndTheSessionReportsSuccess()
+        {
+            OpenViduClient client = await Connect("close-" + Guid.NewGuid().ToString("N"));
+            object rest = Field<object>(client, "_openViduRestClient");
+            Func<string, bool> call = method => (bool)rest.GetType().GetMethod(method).Invoke(rest, null);
+            Assert.True(call("CloseConnection"));
+            Assert.True(call("CloseSession"));
+            Assert.False(call("CloseSession"));
+            client.Disconnect();
+        }
+
+        [Fact]
+        public async Task EmptyUriWrongSecretOrUnopenedSocketStopBeforeJoining()
         {
             Assert.Throws<ArgumentException>(() => new OpenViduClient(" ", Socket, Secret, "s"));
             Assert.Throws<ArgumentException>(() => new OpenViduClient(Server, "", Secret, "s"));
@@ -96,6 +108,9 @@ namespace Program.Tests
             Assert.DoesNotContain("rpc joinRoom", log);
             Assert.False(client.PeerConnected);
             client.Disconnect();
+
+            OpenViduClient unopened = new OpenViduClient(Server, "ws://127.0.0.1:1/openvidu", Secret, "unopened-" + Guid.NewGuid().ToString("N"));
+            await Assert.ThrowsAsync<TimeoutException>(() => unopened.ConnectAsync());
         }
     }
 }
