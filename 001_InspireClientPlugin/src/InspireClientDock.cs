@@ -284,9 +284,10 @@ private Control CreateTask(string taskText, Action accept, Action decline)
             // pending task is discarded, so a newer hub command replaces an unanswered one.
             Invoke((MethodInvoker)(() =>
             {
-                if (TaskTray.Controls.Count > 0)
+                // Disposing a task frees its panel and buttons and removes it from the tray.
+                while (TaskTray.Controls.Count > 0)
                 {
-                    TaskTray.Controls.Clear();
+                    TaskTray.Controls[0].Dispose();
                 }
                 // Captured by the accept and decline closures before it is assigned. The closures
                 // only run on a button click, after CreateTask has returned, so by then it is set.
@@ -312,14 +313,14 @@ private Control CreateTask(string taskText, Action accept, Action decline)
                     }
                     if (singleTask != null)
                     {
-                        TaskTray.Controls.Remove(singleTask);
+                        singleTask.Dispose();
                     }
                 };
                 Action decline = () =>
                 {
                     if (singleTask != null)
                     {
-                        TaskTray.Controls.Remove(singleTask);
+                        singleTask.Dispose();
                         // Only decline clears the command marker. Accepting leaves it on the map
                         // as the flight target.
                         this.CommandMarker = PointLatLng.Empty;
