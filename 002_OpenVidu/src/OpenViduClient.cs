@@ -171,8 +171,9 @@ namespace OpenVidu
         }
 
         /// <summary>
-        /// Order: REST session and connection first, then the ping timer, websocket and peer. The
-        /// websocket close also triggers Websocket_Closed, which calls CloseConnection again.
+        /// Order: REST session and connection first, then the ping timer, websocket and peer, and
+        /// last the video track and its source. The websocket close also triggers Websocket_Closed,
+        /// which calls CloseConnection again.
         /// </summary>
         public void Disconnect()
         {
