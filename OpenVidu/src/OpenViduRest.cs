@@ -115,9 +115,7 @@ namespace OpenVidu
             var request = new RestRequest(method);
             request.AddHeader("Authorization", "Basic " + _openViduAuthToken);
             request.AddHeader("Content-type", "application/json; charset=utf-8");
-            IRestResponse response = client.Execute(request);
-
-            return response;
+            return client.Execute(request);
         }
 
         private IRestResponse SendRequest(Method method, string endpoint, object jsonObject)
@@ -128,44 +126,32 @@ namespace OpenVidu
             request.AddHeader("Authorization", "Basic " + _openViduAuthToken);
             request.AddHeader("Content-type", "application/json; charset=utf-8");
             request.AddJsonBody(jsonObject);
-            IRestResponse response = client.Execute(request);
-
-            return response;
+            return client.Execute(request);
         }
 
         private IRestResponse RequestGet(string endpoint)
         {
-            var response = SendRequest(Method.GET, endpoint);
-
-            return response;
+            return SendRequest(Method.GET, endpoint);
         }
 
         private IRestResponse RequestDelete(string endpoint)
         {
-            var response = SendRequest(Method.DELETE, endpoint);
-
-            return response;
+            return SendRequest(Method.DELETE, endpoint);
         }
 
         private IRestResponse RequestPost(string endpoint, object jsonObject)
         {
-            var response = SendRequest(Method.POST, endpoint, jsonObject);
-
-            return response;
+            return SendRequest(Method.POST, endpoint, jsonObject);
         }
 
         private IRestResponse RequestPut(string endpoint, object jsonObject)
         {
-            var response = SendRequest(Method.PUT, endpoint, jsonObject);
-
-            return response;
+            return SendRequest(Method.PUT, endpoint, jsonObject);
         }
 
         private IRestResponse RequestPatch(string endpoint, object jsonObject)
         {
-            var response = SendRequest(Method.PATCH, endpoint, jsonObject);
-
-            return response;
+            return SendRequest(Method.PATCH, endpoint, jsonObject);
         }
 
         #endregion
