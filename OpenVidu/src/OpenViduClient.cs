@@ -30,8 +30,8 @@ namespace OpenVidu
         private bool _peerConnected;
         /// : Check if websocket is opened
         private bool _wsOpened;
-        /// : Ping ID used for RPC method
-        private int _pingSequenceId;
+        /// : ID of the next JSON-RPC request, shared by all its methods
+        private int _rpcSequenceId;
         /// : Timer do check openvidu connection
         private Timer _pingTimer;
         /// : OpenVidu websocket connection provided by SuperSocket Websocket4Net
@@ -161,7 +161,7 @@ namespace OpenVidu
                     _pingTimer = new Timer { Interval = 3000, Enabled = true };
                     // The timer runs on a thread-pool thread, so pings can run alongside the
                     // message handler and the other send methods. All of them share
-                    // _pingSequenceId and the dictionary.
+                    // _rpcSequenceId and the dictionary.
                     _pingTimer.Elapsed += delegate (object s_timer, ElapsedEventArgs e_timer)
                     {
                         SendPingMessage();
@@ -205,15 +205,13 @@ namespace OpenVidu
         {
             if (_peerConnection == null) return;
 
-            LocalVideoTrack localVideoTrack = null;
-
             ExternalVideoTrackSource customVideoSource = ExternalVideoTrackSource.CreateFromArgb32Callback(onFrameRequested);
             var trackSettings = new LocalVideoTrackInitConfig
             {
                 trackName = "webcam_track"
             };
 
-            localVideoTrack = LocalVideoTrack.CreateFromSource(customVideoSource, trackSettings);
+            LocalVideoTrack localVideoTrack = LocalVideoTrack.CreateFromSource(customVideoSource, trackSettings);
 
             try
             {
@@ -237,15 +235,13 @@ namespace OpenVidu
         {
             if (_peerConnection == null) return;
 
-            LocalVideoTrack localVideoTrack = null;
-
             ExternalVideoTrackSource customVideoSource = ExternalVideoTrackSource.CreateFromI420ACallback(onFrameRequested);
             var trackSettings = new LocalVideoTrackInitConfig
             {
                 trackName = "webcam_track"
             };
 
-            localVideoTrack = LocalVideoTrack.CreateFromSource(customVideoSource, trackSettings);
+            LocalVideoTrack localVideoTrack = LocalVideoTrack.CreateFromSource(customVideoSource, trackSettings);
 
             try
             {
@@ -269,7 +265,7 @@ namespace OpenVidu
             {
                 // The ids come from one counter shared by all request types. The reply's id is
                 // looked up in _openViduRPCMessages to decide how to parse it.
-                long pingSqnId = System.Threading.Interlocked.Increment(ref _pingSequenceId) - 1;
+                long pingSqnId = System.Threading.Interlocked.Increment(ref _rpcSequenceId) - 1;
                 string pingJsonMessage = JsonConvert.SerializeObject(new OVSStructure
                 {
                     jsonrpc = "2.0",
@@ -293,7 +289,7 @@ namespace OpenVidu
         /// </summary>
         private void SendJoinMessage(string token, string sessionName, string authToken)
         {
-            long joinSqnId = System.Threading.Interlocked.Increment(ref _pingSequenceId) - 1;
+            long joinSqnId = System.Threading.Interlocked.Increment(ref _rpcSequenceId) - 1;
             string joinJsonMessage = JsonConvert.SerializeObject(new OVSStructure
             {
                 jsonrpc = "2.0",
@@ -319,7 +315,7 @@ namespace OpenVidu
         /// </summary>
         private void SendPublishVideoMessage(SdpMessage message)
         {
-            long publishVideoSqnId = System.Threading.Interlocked.Increment(ref _pingSequenceId) - 1;
+            long publishVideoSqnId = System.Threading.Interlocked.Increment(ref _rpcSequenceId) - 1;
             string publishVideoJson = JsonConvert.SerializeObject(new OVSStructure
             {
                 jsonrpc = "2.0",
@@ -348,7 +344,7 @@ namespace OpenVidu
         /// </summary>
         private void SendIceCandidateMessage(IceCandidate candidate)
         {
-            long iceCandidateSqnId = System.Threading.Interlocked.Increment(ref _pingSequenceId) - 1;
+            long iceCandidateSqnId = System.Threading.Interlocked.Increment(ref _rpcSequenceId) - 1;
             string iceCandidateJson = JsonConvert.SerializeObject(new OVSStructure
             {
                 jsonrpc = "2.0",
@@ -371,7 +367,7 @@ namespace OpenVidu
             _wsOpened = true;
             // Every (re)open resets the ids and the pending-request map, so replies to requests
             // sent on an earlier socket no longer match.
-            _pingSequenceId = 0;
+            _rpcSequenceId = 0;
             _openViduRPCMessages = Hashtable.Synchronized(new Hashtable());
             SendPingMessage();
         }
@@ -404,9 +400,8 @@ namespace OpenVidu
                 }
                 else if (_openViduRPCMessages.Contains(messageJson.id))
                 {
-                    long seqId = messageJson.id;
                     // The boxed long matches the key stored by Add.
-                    OpenViduType opType = (OpenViduType)_openViduRPCMessages[seqId];
+                    OpenViduType opType = (OpenViduType)_openViduRPCMessages[messageJson.id];
                     switch (opType)
                     {
                         case OpenViduType.Ping:
