@@ -171,7 +171,7 @@ namespace InspireClientPlugin
         /// Reads the map's mouse-down point, which for these menu items is the right-clicked spot.
         /// It is posted off the UI thread so the HTTP call does not block the menu.
         /// </summary>
-        private void UpdatePTCState(Object sende, EventArgs e) {
+        private void UpdatePTCState(Object sender, EventArgs e) {
 
             float PTC_lat = (float)gdGCS.MainView._dockMap.GDMap.MouseDownStart.Lat;
             float PTC_lon = (float)gdGCS.MainView._dockMap.GDMap.MouseDownStart.Lng;
@@ -328,9 +328,8 @@ private Control CreateTask(string taskText, Action accept, Action decline)
                 };
 
                 singleTask = CreateTask(taskText, accept, decline);
-                // Sizes the tray to one task plus the tray's 5 px padding on top and bottom: 30 +
-                // 10 = 40.
-                TaskTray.Height = singleTask.Height + (5 * 2);
+                // Sizes the tray to one task plus the tray's padding on top and bottom.
+                TaskTray.Height = singleTask.Height + TaskTray.Padding.Vertical;
                 TaskTray.Controls.Add(singleTask);
 
             }));
@@ -362,22 +361,13 @@ private Control CreateTask(string taskText, Action accept, Action decline)
         {
             if (notificationObject != null)
             {
-                if (notificationObject is WsCommand)
+                if (notificationObject is WsCommand wsCommand)
                 {
-                    WsCommand wsCommand = notificationObject as WsCommand;
-
-                    if (wsCommand != null)
-                    {
-                        ExecuteUAVCommand(wsCommand);
-                    }
+                    ExecuteUAVCommand(wsCommand);
                 }
-                else if (notificationObject is WsCameraCommand)
+                else if (notificationObject is WsCameraCommand wsCameraCommand)
                 {
-                    WsCameraCommand wsCameraCommand = notificationObject as WsCameraCommand;
-                    if (wsCameraCommand != null)
-                    {
-                        ExecuteCameraCommand(wsCameraCommand);
-                    }
+                    ExecuteCameraCommand(wsCameraCommand);
                 }
             }
         }
@@ -445,8 +435,7 @@ private Control CreateTask(string taskText, Action accept, Action decline)
                     }
                     Thread.Sleep(50);
                 }
-                float zoomLevel = cameraCommand.zoomLevel;
-                ChangeCameraZoom((int)zoomLevel);
+                ChangeCameraZoom((int)cameraCommand.zoomLevel);
             }
         }
 
