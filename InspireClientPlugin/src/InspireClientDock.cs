@@ -202,10 +202,9 @@ namespace InspireClientPlugin
             {
                 if (gdGCS.MainView.MavInterface.BaseStream.IsOpen) {
                     // Update Position
-                    Utilities.PointLatLngAlt vehiclePosition = new Utilities.PointLatLngAlt(gdGCS.MainView.MavInterface.MAV.cs.VehicleLatitude,
+                    InspireHubState.Instance.Location = new Utilities.PointLatLngAlt(gdGCS.MainView.MavInterface.MAV.cs.VehicleLatitude,
                         gdGCS.MainView.MavInterface.MAV.cs.VehicleLongitude,
                         gdGCS.MainView.MavInterface.MAV.cs.VehicleAltitude);
-                    InspireHubState.Instance.Location = vehiclePosition;
                     InspireHubState.Instance.HomePosition = (Utilities.PointLatLngAlt)gdGCS.MainView.MavInterface.MAV.cs.VehicleHomeLatLon;
                     // Rounded to whole degrees before posting.
                     InspireHubState.Instance.Heading = (float)Math.Round(gdGCS.MainView.MavInterface.MAV.cs.VehicleYaw, 0); // In degrees
